@@ -1,0 +1,6 @@
+namespace Norrador.Core.Testing.Common.AutoMockerExtensions;
+
+/// <summary>
+/// Creates predicate builders.
+/// </summary>
+public interface IPredicateBuilderFactory;
