@@ -2,7 +2,7 @@
 """Stand-in for the Docker engine, on 127.0.0.1:PORT: runs no containers, but points each one at
 the Debian server that .ci/run starts on the image's ports (MongoDB, Elasticsearch: placeholders)."""
 import itertools, json, re, struct, subprocess, sys, time
-from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+from http.server import BaseHTTPRequestHandler, HTTPServer
 
 containers, execs, ids = {}, {}, itertools.count(1)
 # Values reach SQL as psql variables, never pasted into the text.
@@ -15,11 +15,11 @@ CREATE DATABASE :"db" OWNER :"user";
 def run(*args, stdin=b''):
     result = subprocess.run(args, input=stdin, capture_output=True)
     if result.returncode:
-        raise RuntimeError(f'{args[0]}: {result.stderr.decode(errors="replace")}')
+        raise RuntimeError(result.stderr.decode())
 
 
 def provision(image, env):
-    """Gives the local server what a new container of the image holds; returns the image's log."""
+    """Gives the server what a new container of the image holds; returns the image's log."""
     if image == 'postgres':
         variables = (f'-v{name}={env["POSTGRES_" + name.upper()]}' for name in ('user', 'password', 'db'))
         run('runuser', '-u', 'postgres', '--', 'psql', '-Xqv', 'ON_ERROR_STOP=1', *variables, stdin=POSTGRES_SQL)
@@ -102,4 +102,5 @@ class Engine(BaseHTTPRequestHandler):
     do_GET = do_POST = do_DELETE = do
 
 
-ThreadingHTTPServer(('127.0.0.1', int(sys.argv[1])), Engine).serve_forever()
+# One request at a time: containers of one image share a server, so their set-ups must not overlap.
+HTTPServer(('127.0.0.1', int(sys.argv[1])), Engine).serve_forever()

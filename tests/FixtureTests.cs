@@ -77,7 +77,7 @@ public sealed class PostgresIbTests(PostgresIbFixture<SampleContext> fixture)
         await using SampleContext context = await fixture.DatabaseContextFactory.CreateDbContextAsync();
         context.Rows.Add(new Row { Data = new Payload("ib") });
         await context.SaveChangesAsync();
-        // The plain fixture's database is named after the context alone.
+        // The plain fixture's database has no suffix.
         await Assert.That(context.Database.GetDbConnection().Database).IsEqualTo("SampleContext_ib");
     }
 }
@@ -113,7 +113,7 @@ public sealed class RedisTests(RedisFixture fixture)
     }
 }
 
-// Placeholders under the Docker stand-in, which maps ports to the same numbers: wiring only.
+// Placeholders under the stand-in, which keeps port numbers: wiring only.
 [ClassDataSource<MongoFixture>]
 public sealed class MongoTests(MongoFixture fixture)
 {

@@ -22,7 +22,7 @@ public abstract class BaseContainerFixture
         _container = CreateContainer();
         Context = await _container.StartAsync();
         await InitializeCoreAsync();
-        // Initialization seeds (PostgresFixture creates the schema).
+        // The schema made in initialization is the seed.
         await AfterSeedCoreAsync();
     }
 

@@ -14,7 +14,7 @@ public abstract class TestContainer<TContainer>(TContainer container, Func<TCont
     public async Task<ContainerContext> StartAsync()
     {
         await container.StartAsync();
-        return new ContainerContext(connectionString(container), ports.ToDictionary(port => port, port => container.GetMappedPublicPort(port)));
+        return new ContainerContext(connectionString(container), ports.ToDictionary(p => p, p => container.GetMappedPublicPort(p)));
     }
 
     /// <inheritdoc/>
