@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
 """Stand-in for the Docker engine, on 127.0.0.1:PORT: runs no containers, but points each one at
 the Debian server that .ci/run starts on the image's ports (MongoDB, Elasticsearch: placeholders)."""
-import itertools, json, re, struct, subprocess, sys, time
+import itertools, json, re, struct, subprocess, sys
 from http.server import BaseHTTPRequestHandler, HTTPServer
 
 containers, execs, ids = {}, {}, itertools.count(1)
@@ -31,7 +31,7 @@ def provision(image, env):
         run('rabbitmqctl', 'set_user_tags', user, 'administrator')  # the management API needs it
         return 'Server startup complete\n'
     if image == 'mongo':
-        return 'Waiting for connections\n' * (2 if 'MONGO_INITDB_ROOT_USERNAME' in env else 1)
+        return 'Waiting for connections\n' * 2
     return '{"type": "server", "message": "started"}\n' if image == 'elasticsearch' else ''
 
 
@@ -44,7 +44,7 @@ class Engine(BaseHTTPRequestHandler):
 
     def reply(self, status, body=b'', content_type='application/json', headers=()):
         data = body if isinstance(body, bytes) else json.dumps(body).encode()
-        self.send_response(status, 'UPGRADED' if status == 101 else None)
+        self.send_response(status)
         for header in (('Content-Type', content_type), *headers):
             self.send_header(*header)
         if not headers:
@@ -55,15 +55,12 @@ class Engine(BaseHTTPRequestHandler):
     def route(self):
         body = json.loads(self.rfile.read(int(self.headers.get('Content-Length') or 0)) or 'null')
         key = self.command + ' ' + re.sub(r'^/v[\d.]+', '', self.path.split('?')[0])
-        if key == 'GET /_ping':
-            return self.reply(200, b'OK', 'text/plain')
-        if key in ('GET /version', 'GET /info') or re.fullmatch(r'GET /images/.+/json', key):
+        if key in ('GET /_ping', 'GET /version', 'GET /info') or re.fullmatch(r'GET /images/.+/json', key):
             return self.reply(200, {})
         if key == 'POST /containers/create':
             cid = f'{next(ids):064x}'
-            ports = {p: [{'HostIp': '127.0.0.1', 'HostPort': p.split('/')[0]}] for p in body['HostConfig'].get('PortBindings') or {}}
-            containers[cid] = {'Id': cid, 'Created': time.strftime('%Y-%m-%dT%H:%M:%SZ'), 'State': {'Status': 'created'},
-                               'Config': body, 'NetworkSettings': {'Ports': ports}}
+            ports = {p: [{'HostPort': p.split('/')[0]}] for p in body['HostConfig'].get('PortBindings') or {}}
+            containers[cid] = {'Id': cid, 'Config': body, 'NetworkSettings': {'Ports': ports}}
             return self.reply(201, {'Id': cid})
         m = re.fullmatch(r'(\w+) /(containers|exec)/(\w+)(?:/(\w+))?', key)
         found = m and (containers if m[2] == 'containers' else execs).get(m[3])
@@ -73,7 +70,7 @@ class Engine(BaseHTTPRequestHandler):
         if action == 'start' and 'Config' in found:
             env = dict(e.split('=', 1) for e in found['Config'].get('Env') or [])
             found['Log'] = provision(found['Config']['Image'].split('/')[-1].split(':')[0], env)
-            found['State']['Status'] = 'running'
+            found['State'] = {'Status': 'running'}
             return self.reply(204)
         if action == 'exec':
             execs[eid := f'{next(ids):064x}'] = {'Cmd': body['Cmd']}

@@ -19,7 +19,6 @@ using Norrador.Core.Testing.Common.AutoMockerExtensions;
 using Norrador.Core.Testing.Common.TestContainers;
 using Norrador.Core.Testing.Common.TestContainers.Interfaces;
 using RabbitMQ.Client;
-using StackExchange.Redis;
 using TUnit.Core.Interfaces;
 using Vogen;
 
@@ -77,7 +76,6 @@ public sealed class PostgresIbTests(PostgresIbFixture<SampleContext> fixture)
         await using SampleContext context = await fixture.DatabaseContextFactory.CreateDbContextAsync();
         context.Rows.Add(new Row { Data = new Payload("ib") });
         await context.SaveChangesAsync();
-        // The plain fixture's database has no suffix.
         await Assert.That(context.Database.GetDbConnection().Database).IsEqualTo("SampleContext_ib");
     }
 }
@@ -102,14 +100,13 @@ public sealed class RabbitMqTests(RabbitMqFixture fixture)
 public sealed class RedisTests(RedisFixture fixture)
 {
     [Test]
-    public async Task CacheStoresValuesAndHostnameReachesTheServer()
+    public async Task CacheStoresValuesAndHostnameHasNoPort()
     {
         IDistributedCache cache = new AutoMocker().SetupRedis(fixture).Get<IDistributedCache>();
         await cache.SetStringAsync("key", "value");
         await Assert.That(await cache.GetStringAsync("key")).IsEqualTo("value");
 
-        await using ConnectionMultiplexer connection = await ConnectionMultiplexer.ConnectAsync(fixture.Hostname);
-        await Assert.That(connection.IsConnected).IsTrue();
+        await Assert.That(Uri.CheckHostName(fixture.Hostname)).IsNotEqualTo(UriHostNameType.Unknown);
     }
 }
 

@@ -18,4 +18,11 @@ public sealed class MongoFixture : TUnitContainerFixture
 
     /// <inheritdoc/>
     protected override ITestContainer CreateContainer() => new MongoTestContainer();
+
+    /// <inheritdoc/>
+    protected override ValueTask DisposeCoreAsync()
+    {
+        _nativeClient?.Dispose();
+        return ValueTask.CompletedTask;
+    }
 }

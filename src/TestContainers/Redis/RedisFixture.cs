@@ -1,3 +1,4 @@
+using System.Net;
 using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.Extensions.Caching.StackExchangeRedis;
 using Norrador.Core.Testing.Common.TestContainers.Interfaces;
@@ -18,7 +19,7 @@ public sealed class RedisFixture : TUnitContainerFixture
     /// </summary>
     ConfigurationOptions ConfigurationOptions => ConfigurationOptions.Parse(Context.ConnectionString);
 
-    IDistributedCache? _client;
+    RedisCache? _client;
 
     /// <summary>
     /// Gets the cached Redis distributed cache client, creating it on first access.
@@ -33,8 +34,20 @@ public sealed class RedisFixture : TUnitContainerFixture
     /// <summary>
     /// Redis hostname extracted from connection string.
     /// </summary>
-    public string Hostname => ConfigurationOptions.EndPoints.First().ToString();
+    public string Hostname => ConfigurationOptions.EndPoints.First() switch
+    {
+        DnsEndPoint dns => dns.Host,
+        IPEndPoint ip => ip.Address.ToString(),
+        var endPoint => endPoint.ToString()
+    };
 
     /// <inheritdoc/>
     protected override ITestContainer CreateContainer() => new RedisTestContainer();
+
+    /// <inheritdoc/>
+    protected override ValueTask DisposeCoreAsync()
+    {
+        _client?.Dispose();
+        return ValueTask.CompletedTask;
+    }
 }
