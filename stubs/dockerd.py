@@ -92,7 +92,7 @@ class Engine(BaseHTTPRequestHandler):
     def do(self):
         try:
             self.route()
-        except Exception as error:  # reported to the client as the engine would
+        except Exception as error:
             self.reply(500, {'message': str(error)})
         self.close_connection = True  # one request a connection; an upgraded stream ends at EOF
 

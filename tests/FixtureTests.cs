@@ -22,7 +22,6 @@ using RabbitMQ.Client;
 using TUnit.Core.Interfaces;
 using Vogen;
 
-
 namespace Norrador.Core.TUnitIntegrationTesting.Tests;
 
 public sealed record Payload(string Name);
@@ -67,6 +66,8 @@ public sealed class PostgresTests(PostgresFixture<SampleContext> fixture)
     }
 }
 
+// Alone: a shared EF model's first use races.
+[NotInParallel]
 [ClassDataSource<PostgresIbFixture<SampleContext>>]
 public sealed class PostgresIbTests(PostgresIbFixture<SampleContext> fixture)
 {
