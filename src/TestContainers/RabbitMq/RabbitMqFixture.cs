@@ -50,7 +50,7 @@ public class RabbitMqFixture : TUnitContainerFixture
     {
         // Parsing needs Context to be populated, so this runs during initialization rather than at
         // construction.
-        ArgumentException.ThrowIfNullOrWhiteSpace(connectionString, nameof(connectionString));
+        ArgumentException.ThrowIfNullOrWhiteSpace(connectionString);
 
         Uri uri = new(connectionString);
 
@@ -65,7 +65,7 @@ public class RabbitMqFixture : TUnitContainerFixture
         {
             // Splits on every colon; only the first two parts are used, so an unescaped colon
             // inside the password truncates it.
-            string[] parts = uri.UserInfo.Split(':', StringSplitOptions.None);
+            string[] parts = uri.UserInfo.Split(':');
             Username = Uri.UnescapeDataString(parts[0]);
             Password = parts.Length > 1 ? Uri.UnescapeDataString(parts[1]) : string.Empty;
         }
