@@ -27,7 +27,7 @@ public static class AutoMockerExtensions
     {
         // Registers the fixture's factory so code under test that asks for a factory gets contexts
         // on the container database.
-        mocker.Use<Microsoft.EntityFrameworkCore.IDbContextFactory<TDbContext>>(fixture.DatabaseContextFactory);
+        mocker.Use(fixture.DatabaseContextFactory);
         // Also registers one context instance, which the mocker hands to every consumer that takes
         // the context directly, so they share tracking state.
         mocker.Use(fixture.DatabaseContextFactory.CreateDbContext());
