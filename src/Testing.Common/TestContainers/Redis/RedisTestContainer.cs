@@ -5,4 +5,4 @@ namespace Norrador.Core.Testing.Common.TestContainers.Redis;
 /// <summary>
 /// Redis container.
 /// </summary>
-public sealed class RedisTestContainer() : TestContainer<RedisContainer>(new RedisBuilder("redis:7").Build(), c => c.GetConnectionString(), 6379);
+public sealed class RedisTestContainer() : TestContainer<RedisContainer>(new RedisBuilder("redis:7").Build(), c => c.GetConnectionString(), RedisBuilder.RedisPort);
